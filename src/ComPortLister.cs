@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+
+namespace MelveRen
+{
+	/// <summary>
+	/// Called through an ObjectDataProvider in the window. It lists the ports present at the time
+	/// it is queried, possibly none.
+	/// </summary>
+	public static class ComPortLister
+	{
+		public static IEnumerable<string> GetPortNames()
+		{
+			var ComPortQuery =
+				from port in SerialPort.GetPortNames()
+				select port;
+
+			return ComPortQuery;
+		}
+	}
+}
