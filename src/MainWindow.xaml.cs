@@ -52,6 +52,7 @@ namespace MelveRen
 		{
 			Process p = new Process();
 			p.StartInfo.FileName = url;
+			p.StartInfo.UseShellExecute = true;
 
 			try
 			{
