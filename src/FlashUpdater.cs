@@ -39,7 +39,7 @@ namespace MelveRen
 		/// <summary>
 		/// Progress is reset first so both bars restart on a repeated run. Monitor and then
 		/// application go over the same open port, and the 5 second pause lets the unit finish
-		/// before the port closes.
+		/// before the port closes. The port closes on an error too.
 		/// </summary>
 		public void PerformUpdate()
 		{
@@ -50,10 +50,16 @@ namespace MelveRen
 			if (info.Exists)
 			{
 				SGPipe pipe = GetSerialPortConnection();
-				UpdateMonitor(pipe);
-				UpdateApplication(pipe, info);
-				Thread.Sleep(TimeSpan.FromSeconds(5));
-				pipe.Close();
+				try
+				{
+					UpdateMonitor(pipe);
+					UpdateApplication(pipe, info);
+					Thread.Sleep(TimeSpan.FromSeconds(5));
+				}
+				finally
+				{
+					pipe.Close();
+				}
 			}
 			else
 			{
@@ -209,7 +215,7 @@ namespace MelveRen
 			int tries = 0;
 
 			// Each line is sent with CR and retried up to five times until the two-byte
-			// acknowledgement arrives. After five failures the loop ends and the next line
+			// acknowledgement arrives. After five failures it raises an error, so no further line
 			// follows.
 			while (!transmittedCorrectly && tries < 5)
 			{
@@ -229,6 +235,9 @@ namespace MelveRen
 					++tries;
 				}
 			}
+
+			if (!transmittedCorrectly)
+				throw new Exception(string.Format("The unit did not acknowledge the S-record {0}", line));
 		}
 
 		private void JumpToBootLoader(SGPipe pipe)

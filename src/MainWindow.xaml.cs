@@ -73,8 +73,8 @@ namespace MelveRen
 				updateInfo.updating = true;
 				flashUpdater = new FlashUpdater(updateInfo);
 				backgroundProgrammer = new BackgroundWorker();
-				// Errors are caught and shown inside DoWork, so RunWorkerCompleted always runs and
-				// reports completion.
+				// Errors are caught and shown inside DoWork and mark the work cancelled, so
+				// RunWorkerCompleted always runs and reports completion only when none arose.
 				backgroundProgrammer.DoWork += (s, args) => 
 				{ 
 					try 
@@ -84,12 +84,14 @@ namespace MelveRen
 					catch (Exception ex) 
 					{ 
 						MessageBox.Show(ex.Message, "Programming Error", MessageBoxButton.OK, MessageBoxImage.Hand); 
+						args.Cancel = true;
 					} 
 				};
 				backgroundProgrammer.RunWorkerCompleted += (s, args) =>
 				{
 					updateInfo.updating = false;  
-					MessageBox.Show("Programming Completed", "Flash Updated", MessageBoxButton.OK, MessageBoxImage.Asterisk); 
+					if (!args.Cancelled)
+						MessageBox.Show("Programming Completed", "Flash Updated", MessageBoxButton.OK, MessageBoxImage.Asterisk); 
 				};
 				backgroundProgrammer.RunWorkerAsync();
 			}
@@ -105,8 +107,8 @@ namespace MelveRen
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.DefaultExt = ".ABS";
 			ofd.Filter = "S-Record (.ABS)|*.ABS";
-			// The last chosen file path is used as the starting location.
-			ofd.InitialDirectory = updateInfo.updateFile;
+			// The folder of the last chosen file is used as the starting location.
+			ofd.InitialDirectory = System.IO.Path.GetDirectoryName(updateInfo.updateFile);
 
 			bool? result = ofd.ShowDialog();
 

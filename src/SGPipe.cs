@@ -98,12 +98,15 @@ namespace MelveRen
 		/// <summary>
 		/// Reads one byte at a time into buffer from offset until findMe arrives or the buffer
 		/// fills. It returns the count including the terminator, so with offset 0 and bytes 'A',
-		/// 'B', findMe it returns 3.
+		/// 'B', findMe it returns 3. A buffer already full at offset reads nothing and returns 0.
 		/// </summary>
 		public int ReadUntil(ref byte[] buffer, int offset, int bufferSize, byte findMe)
 		{
 			int read_bytes = offset;
 			byte read;
+
+			if (read_bytes >= bufferSize)
+				return 0;
 
 			do
 			{

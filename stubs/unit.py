@@ -4,7 +4,8 @@
 It opens a pseudo-terminal, prints the path of its serial side on the first line and then plays
 the unit's side of the update until it is killed: its application, which takes CR-ended commands;
 the bootloader and the monitor, each driven by one-key menu commands; and S-record loads, whose
-records it checks and stores. It prints a line for each load, checksum and programming."""
+records it checks and stores. It prints a line for each refused record, load, checksum and
+programming."""
 import os
 import tty
 
@@ -94,6 +95,7 @@ class Unit:
 		if record is None:
 			self.load["refused"] += 1
 			self.send(REFUSED)
+			report("refused: %s" % line)
 			return
 		kind, address, data = record
 		if kind in "789":

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Xunit;
 
 namespace MelveRen.Tests
@@ -13,6 +14,25 @@ namespace MelveRen.Tests
 			Exception error = Assert.Throws<Exception>(() => new SGPipe(name).Open());
 
 			Assert.Contains(name, error.Message);
+		}
+
+		[Fact]
+		public void ReadUntilStopsWhenAStretchFillsTheBuffer()
+		{
+			byte[] buffer = new byte[8];
+			int read = 0;
+
+			Unit.Run(port =>
+			{
+				SGPipe pipe = new SGPipe(port);
+				pipe.Open();
+				pipe.Write("SYSTEM:DEBUG:JUMP\r");
+				read = pipe.ReadUntil(ref buffer, new byte[] { (byte)'\r', (byte)'\n' });
+				pipe.Close();
+			});
+
+			Assert.Equal(8, read);
+			Assert.Equal("Bootload", Encoding.ASCII.GetString(buffer));
 		}
 	}
 }
