@@ -20,7 +20,7 @@ namespace MelveRen
 	{
 		private UpdateInfo updateInfo { get; set; }
 		const int bufferLength = 256;
-		const byte verticalTab = 0x11;
+		const byte xon = 0x11;
 		const byte successCharacter = 0x2e;
 		const string srecExitCommand = "S70500101400D6";
 
@@ -78,20 +78,20 @@ namespace MelveRen
 			pipe.Write("g");
 			ReadMenu(pipe);
 			pipe.Write("l");
-			pipe.ReadUntil(ref buffer, 0, buffer.Length, verticalTab);
+			pipe.ReadUntil(ref buffer, 0, buffer.Length, xon);
 
 			using (StreamReader reader = info.OpenText())
 				TransmitSRecFile(pipe, reader, FlashSector.Application);
 
 			pipe.Write(" ");
 			ReadMenu(pipe);
-			pipe.ReadUntil(ref buffer, 0, buffer.Length, verticalTab);
+			pipe.ReadUntil(ref buffer, 0, buffer.Length, xon);
 			pipe.Write("c");
 			ReadChecksumReply(pipe, buffer);
 			pipe.Write("2");
 			// Waits 30 seconds before reading the reply to "2".
 			Thread.Sleep(TimeSpan.FromSeconds(30.0));
-			pipe.ReadUntil(ref buffer, 0, buffer.Length, verticalTab);
+			pipe.ReadUntil(ref buffer, 0, buffer.Length, xon);
 			pipe.Write("g\r");
 		}
 
@@ -111,7 +111,7 @@ namespace MelveRen
 			JumpToBootLoader(pipe);
 			ReadMenu(pipe);
 			pipe.Write("l\r");
-			pipe.ReadUntil(ref buffer, 0, buffer.Length, verticalTab);
+			pipe.ReadUntil(ref buffer, 0, buffer.Length, xon);
 
 			using (MemoryStream stream = new MemoryStream(Properties.Resources.SGARMON))
 			{
@@ -258,12 +258,12 @@ namespace MelveRen
 		{
 			// These locals hide the class constants, but the check compares against the same
 			// values. Any read failure, including a timeout, counts as a failed attempt.
-			byte verticalTab;
+			byte xon;
 			byte successCharacter;
 
 			try
 			{
-				verticalTab = pipe.ReadByte();
+				xon = pipe.ReadByte();
 				successCharacter = pipe.ReadByte();
 			}
 			catch
@@ -271,7 +271,7 @@ namespace MelveRen
 				return false;
 			}
 
-			if (verticalTab == 0x11 && successCharacter == 0x2e)
+			if (xon == 0x11 && successCharacter == 0x2e)
 				return true;
 
 			return false;
@@ -295,12 +295,12 @@ namespace MelveRen
 					break;
 			}
 
-			// Waits for three replies ending in verticalTab for the monitor and two for the
+			// Waits for three replies ending in xon for the monitor and two for the
 			// application, then returns true. A read timeout here is not caught and leaves the
 			// retry loop.
 			for (int i = 0; i != numLinesExpected; ++i)
 			{
-				pipe.ReadUntil(ref buffer, 0, buffer.Length, verticalTab);
+				pipe.ReadUntil(ref buffer, 0, buffer.Length, xon);
 			}
 
 			return true;

@@ -9,7 +9,7 @@ programming."""
 import os
 import tty
 
-VERTICAL_TAB = b"\x11"
+XON = b"\x11"
 ACCEPTED = b"\x11."
 REFUSED = b"\x11?"
 ADDRESS_LENGTHS = {"0": 2, "1": 2, "2": 3, "3": 4, "5": 2, "6": 3, "7": 4, "8": 3, "9": 2}
@@ -54,7 +54,7 @@ class Unit:
 		elif self.mode == "application":
 			self.receive_command(byte)
 		elif byte == "l":
-			self.send(b"Send S-records" + VERTICAL_TAB)
+			self.send(b"Send S-records" + XON)
 			self.load = {"image": "monitor" if self.mode == "bootloader" else "application", "data": {}, "stored": 0, "refused": 0}
 		elif byte == "g" and self.mode == "bootloader":
 			self.mode = "monitor"
@@ -73,13 +73,13 @@ class Unit:
 
 	def receive_monitor_key(self, byte):
 		if byte == " ":
-			self.send(menu("Monitor") + b">" + VERTICAL_TAB)
+			self.send(menu("Monitor") + b">" + XON)
 		elif byte == "c":
 			self.send(("Loaded application checksum %04X over %d bytes " % (checksum(self.loaded), len(self.loaded))).encode())
 			report("checksum sent: %04X" % checksum(self.loaded))
 		elif byte == "2":
 			self.flash = dict(self.loaded)
-			self.send(b"Flash programmed" + VERTICAL_TAB)
+			self.send(b"Flash programmed" + XON)
 			report("programmed: %d bytes, checksum %04X" % (len(self.flash), checksum(self.flash)))
 		elif byte == "g":
 			self.mode = "application"
@@ -111,7 +111,7 @@ class Unit:
 		load, self.load = self.load, None
 		self.loaded = load["data"]
 		replies = 3 if self.mode == "bootloader" else 2
-		self.send(b"".join(b"Load complete %d" % n + VERTICAL_TAB for n in range(replies)))
+		self.send(b"".join(b"Load complete %d" % n + XON for n in range(replies)))
 		report("load %s: %d records stored, %d refused" % (load["image"], load["stored"], load["refused"]))
 
 
