@@ -227,7 +227,7 @@ namespace MelveRen
 				{
 					timeout_write = true;
 				}
-				if (!timeout_write && SrecordTranmittedCorrectly(pipe))
+				if (!timeout_write && SRecordTransmittedCorrectly(pipe))
 					transmittedCorrectly = true;
 				else
 				{
@@ -254,24 +254,23 @@ namespace MelveRen
 			}
 		}
 
-		private bool SrecordTranmittedCorrectly(SGPipe pipe)
+		private bool SRecordTransmittedCorrectly(SGPipe pipe)
 		{
-			// These locals hide the class constants, but the check compares against the same
-			// values. Any read failure, including a timeout, counts as a failed attempt.
-			byte xon;
-			byte successCharacter;
+			// Any read failure, including a timeout, counts as a failed attempt.
+			byte first;
+			byte second;
 
 			try
 			{
-				xon = pipe.ReadByte();
-				successCharacter = pipe.ReadByte();
+				first = pipe.ReadByte();
+				second = pipe.ReadByte();
 			}
 			catch
 			{
 				return false;
 			}
 
-			if (xon == 0x11 && successCharacter == 0x2e)
+			if (first == xon && second == successCharacter)
 				return true;
 
 			return false;
