@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO.Ports;
-using System.Linq;
 
 namespace MelveRen
 {
@@ -12,11 +11,7 @@ namespace MelveRen
 	{
 		public static IEnumerable<string> GetPortNames()
 		{
-			var ComPortQuery =
-				from port in SerialPort.GetPortNames()
-				select port;
-
-			return ComPortQuery;
+			return SerialPort.GetPortNames();
 		}
 	}
 }

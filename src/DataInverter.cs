@@ -12,16 +12,12 @@ namespace MelveRen
 	{
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			bool original_value = (bool)value;
-
-			return !original_value;
+			return !(bool)value;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			bool original_value = (bool)value;
-
-			return !original_value;
+			return !(bool)value;
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace MelveRen
 			// Reads and discards seven space-terminated fields, reusing the same buffer.
 			for (int i = 0; i != 7; ++i)
 			{
-				pipe.ReadUntil(ref buffer, 0, buffer.Length, (byte)0x20);
+				pipe.ReadUntil(ref buffer, 0, buffer.Length, 0x20);
 			}
 		}
 

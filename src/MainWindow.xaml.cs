@@ -110,9 +110,7 @@ namespace MelveRen
 			// The folder of the last chosen file is used as the starting location.
 			ofd.InitialDirectory = System.IO.Path.GetDirectoryName(updateInfo.updateFile);
 
-			bool? result = ofd.ShowDialog();
-
-			if (result == true)
+			if (ofd.ShowDialog() == true)
 			{
 				updateInfo.updateFile = ofd.FileName;
 			}
