@@ -131,17 +131,15 @@ namespace MelveRen
 		{
 			var SRecords = reader.AsEnumerable().AsParallel();
 
+			switch (sector)
 			{
-				switch (sector)
-				{
-					case FlashSector.Monitor:
-						updateInfo.bootLoaderProgressMaximum = SRecords.Count();
-						break;
+				case FlashSector.Monitor:
+					updateInfo.bootLoaderProgressMaximum = SRecords.Count();
+					break;
 
-					case FlashSector.Application:
-						updateInfo.mainApplicationProgressMaximum = SRecords.Count();
-						break;
-				}
+				case FlashSector.Application:
+					updateInfo.mainApplicationProgressMaximum = SRecords.Count();
+					break;
 			}
 
 			reader.BaseStream.Seek(0, SeekOrigin.Begin);
@@ -152,31 +150,27 @@ namespace MelveRen
 			{
 				ProcessSRecordLine(pipe, line);
 
+				switch (sector)
 				{
-					switch (sector)
-					{
-						case FlashSector.Monitor:
-							updateInfo.bootLoaderProgressValue += 1.0;
-							break;
-						case FlashSector.Application:
-							updateInfo.mainApplicationProgressValue += 1.0;
-							break;
-					}
+					case FlashSector.Monitor:
+						updateInfo.bootLoaderProgressValue += 1.0;
+						break;
+					case FlashSector.Application:
+						updateInfo.mainApplicationProgressValue += 1.0;
+						break;
 				}
 			}
 
 			ProcessTerminationRecord(pipe, sector);
 
+			switch (sector)
 			{
-				switch (sector)
-				{
-					case FlashSector.Monitor:
-						updateInfo.bootLoaderProgressValue = updateInfo.bootLoaderProgressMaximum;
-						break;
-					case FlashSector.Application:
-						updateInfo.mainApplicationProgressValue = updateInfo.mainApplicationProgressMaximum;
-						break;
-				}
+				case FlashSector.Monitor:
+					updateInfo.bootLoaderProgressValue = updateInfo.bootLoaderProgressMaximum;
+					break;
+				case FlashSector.Application:
+					updateInfo.mainApplicationProgressValue = updateInfo.mainApplicationProgressMaximum;
+					break;
 			}
 		}
 
