@@ -18,9 +18,9 @@ namespace MelveRen
 
 		public SGPipe(string name)
 		{
-			pipe = new SerialPort(name, baudRate, parity, dataBits, stopBits);
-			pipe.WriteTimeout = defaultTimeout;
-			pipe.ReadTimeout = defaultTimeout;
+			port = new SerialPort(name, baudRate, parity, dataBits, stopBits);
+			port.WriteTimeout = defaultTimeout;
+			port.ReadTimeout = defaultTimeout;
 
 			this.name = name;
 		}
@@ -33,7 +33,7 @@ namespace MelveRen
 		{
 			try
 			{
-				pipe.Open();
+				port.Open();
 			}
 			catch (UnauthorizedAccessException e)
 			{
@@ -55,14 +55,14 @@ namespace MelveRen
 		
 		public void Close()
 		{
-			pipe.Close();
+			port.Close();
 		}
 		
 		public void Write(string message)
 		{
 			try
 			{
-				pipe.Write(message);
+				port.Write(message);
 			}
 			catch (System.TimeoutException e)
 			{
@@ -78,7 +78,7 @@ namespace MelveRen
 		{
 			try
 			{
-				return pipe.Read(buffer, offset, count);
+				return port.Read(buffer, offset, count);
 			}
 			catch (System.TimeoutException e)
 			{
@@ -92,7 +92,7 @@ namespace MelveRen
 
 		public byte ReadByte()
 		{
-			return (byte)pipe.ReadByte();
+			return (byte)port.ReadByte();
 		}
 
 		/// <summary>
@@ -110,7 +110,7 @@ namespace MelveRen
 
 			do
 			{
-				read = (byte)pipe.ReadByte();
+				read = (byte)port.ReadByte();
 				buffer[read_bytes++] = read;
 			} while (read != findMe && read_bytes < bufferSize);
 			
@@ -136,11 +136,11 @@ namespace MelveRen
 		public void ReadTillNewline()
 		{
 			// NewLine is set on every call, so each line ends only at CR LF.
-			pipe.NewLine = "\r\n";
-			pipe.ReadLine();
+			port.NewLine = "\r\n";
+			port.ReadLine();
 		}
 
-		private SerialPort pipe { get; set; }
+		private SerialPort port { get; set; }
 		private string name { get; set; }
 	}
 }
